@@ -60,13 +60,9 @@ public sealed class JsonDocumentForm : SharedFileDocumentForm
         {
             TreeNode? node = e.Node;
             if (node is null) return;
+            // Selection moves on any click; the tree itself expands or collapses a node whose
+            // plus/minus glyph is clicked.
             _tree.SelectedNode = node;
-            // Selection moves on any click; only a click on the plus/minus glyph also expands the
-            // node.
-            if (_tree.HitTest(e.Location).Location == TreeViewHitTestLocations.PlusMinus)
-            {
-                node.Expand();
-            }
         };
 
         // Loading waits until the form is shown, so the window appears before the file is read and
