@@ -78,6 +78,8 @@ public sealed class JsonDocumentForm : SharedFileDocumentForm
         try
         {
             byte[] bytes = await File.ReadAllBytesAsync(FilePath);
+            // A closed form disposes no document parsed now.
+            if (IsDisposed) return;
             // Comments are skipped and trailing commas accepted, so files with either still load;
             // any other syntax error throws and is reported through HandleFailure.
             _document = JsonDocument.Parse(bytes, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });

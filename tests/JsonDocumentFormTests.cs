@@ -10,14 +10,16 @@ public sealed class JsonDocumentFormTests
     private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
     private readonly List<(Exception Error, string Operation)> _failures = new();
 
-    private JsonDocumentForm Open(string json)
+    private JsonDocumentForm Open(string json, bool closeWhileReading = false)
     {
         Directory.CreateDirectory(_folder);
         string path = Path.Combine(_folder, "data.json");
         File.WriteAllText(path, json);
         JsonDocumentForm form = new(path, (ex, operation) => _failures.Add((ex, operation)), new WindowLayoutService(Path.Combine(_folder, "settings", "layout.json")));
+        TreeView tree = Find<TreeView>(form);
         form.Show();
-        for (int i = 0; i < 500 && Find<TreeView>(form).Nodes.Count == 0 && _failures.Count == 0; i++)
+        if (closeWhileReading) form.Close();
+        for (int i = 0; i < 500 && tree.Nodes.Count == 0 && _failures.Count == 0; i++)
         {
             Application.DoEvents();
             Thread.Sleep(10);
@@ -44,6 +46,14 @@ public sealed class JsonDocumentFormTests
         Assert.Equal(new[] { "name: x", "items", "none: " }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
         Assert.Equal(new[] { "[0]", "[1]: 2" }, root.Nodes[1].Nodes.Cast<TreeNode>().Select(n => n.Text));
         Assert.Equal("{\n  \"name\": \"x\",\n  \"items\": [\n    {},\n    2\n  ],\n  \"none\": null\n}", PaneText(form));
+    }
+
+    [Fact]
+    public void Open_ClosedWhileReadingParsesNoDocument()
+    {
+        using JsonDocumentForm form = Open(new string(' ', 1 << 24) + "{}", closeWhileReading: true);
+
+        Assert.Null(form.GetType().GetField("_document", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(form));
     }
 
     [Fact]
